@@ -4,7 +4,7 @@ namespace ClientService;
 
 public static class MessageCodes
 {
-    public static bool IsCodeType(string message, string code)
+    public static bool IsCodeType(this string message, string code)
     {
         return !string.IsNullOrWhiteSpace(message) && message.StartsWith(code, StringComparison.OrdinalIgnoreCase);
     }
