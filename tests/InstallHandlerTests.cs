@@ -5,9 +5,17 @@ using Xunit;
 
 namespace AcsClientService.Tests;
 
+[Collection("Vendor")]
 public class InstallHandlerTests
 {
     private readonly InstallHandler handler = new(new InstallerOperations());
+
+    private readonly VendorFixture vendor;
+
+    public InstallHandlerTests(VendorFixture vendor)
+    {
+        this.vendor = vendor;
+    }
 
     [Fact]
     public void UnknownRequestIsRefused()
@@ -18,9 +26,8 @@ public class InstallHandlerTests
     [Fact]
     public void InstallerWithoutCertificateIsNotRun()
     {
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        var installer = Path.Combine(folder, "setup.sh");
-        var marker = Path.Combine(folder, "ran");
+        var installer = Path.Combine(vendor.Folder, "setup.sh");
+        var marker = Path.Combine(vendor.Folder, "ran");
         File.WriteAllText(installer, $"#!/bin/sh\ntouch '{marker}'\n");
         File.SetUnixFileMode(installer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
@@ -28,5 +35,34 @@ public class InstallHandlerTests
 
         Assert.Equal("ERROR:  SIGNATURE: Signature failed to be verified " + installer, answer);
         Assert.False(File.Exists(marker));
+    }
+
+    // msiexec is the stand-in in stubs/, which exits 0 only when the package after /i can be read.
+    [Fact]
+    public void MultiClientInstallRunsMsiexecOnTheQuotedPackage()
+    {
+        var package = vendor.WriteInstaller("client package.msi", "exit 5", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+
+        Assert.Equal("EXITCODE: 0", handler.HandleRequest($"INSTALL: {package};;true;false", true));
+    }
+
+    [Fact]
+    public void MultiClientPathWithQuoteIsRefused()
+    {
+        var package = vendor.WriteInstaller("client\"package.msi", "exit 0", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+
+        Assert.Equal("ERROR: Invalid file path " + package, handler.HandleRequest($"INSTALL: {package};;true;false", true));
+    }
+
+    [Fact]
+    public void InstallerThatCannotStartIsAnsweredWithError()
+    {
+        var installer = vendor.WriteInstaller("not-executable", "exit 0", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+        File.SetUnixFileMode(installer, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+
+        var answer = handler.HandleRequest($"INSTALL: {installer};;false;false", true);
+
+        Assert.StartsWith("ERROR: ", answer);
+        Assert.DoesNotContain("SIGNATURE", answer);
     }
 }

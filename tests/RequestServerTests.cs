@@ -29,13 +29,18 @@ public class RequestServerTests
         using var cts = new CancellationTokenSource();
         var server = LongRunningTask.Run(() => RequestServer.RunRequestServerAsync(cts.Token));
 
-        Assert.Equal("EXITCODE: 7", await SendAsync($"INSTALL: {installer};;false;false"));
-        var arguments = File.ReadAllText(argumentsFile).Trim();
-        Assert.StartsWith("/VERYSILENT /NORESTART /SUPPRESSMSGBOXES /EULA=ACCEPT /TYPE=Client /COMPONENTS=", arguments);
-        Assert.EndsWith(" /MultiClient", arguments);
-
-        await cts.CancelAsync();
-        await server.WaitAsync(TimeSpan.FromSeconds(10));
+        try
+        {
+            Assert.Equal("EXITCODE: 7", await SendAsync($"INSTALL: {installer};;false;false"));
+            var arguments = File.ReadAllText(argumentsFile).Trim();
+            Assert.StartsWith("/VERYSILENT /NORESTART /SUPPRESSMSGBOXES /EULA=ACCEPT /TYPE=Client /COMPONENTS=", arguments);
+            Assert.EndsWith(" /MultiClient", arguments);
+        }
+        finally
+        {
+            await cts.CancelAsync();
+            await server.WaitAsync(TimeSpan.FromSeconds(10));
+        }
     }
 
     [Fact]
@@ -45,10 +50,15 @@ public class RequestServerTests
         using var service = new Service();
         var run = Task.Run(() => ServiceBase.Run(new ServiceBase[] { service }));
 
-        Assert.Equal("EXITCODE: 0", await SendAsync($"INSTALL: {installer};;false;false"));
-
-        service.Stop();
-        await run.WaitAsync(TimeSpan.FromSeconds(10));
+        try
+        {
+            Assert.Equal("EXITCODE: 0", await SendAsync($"INSTALL: {installer};;false;false"));
+        }
+        finally
+        {
+            service.Stop();
+            await run.WaitAsync(TimeSpan.FromSeconds(10));
+        }
     }
 
     private static async Task<string?> SendAsync(string request)

@@ -27,7 +27,7 @@ public sealed class VendorFixture : IDisposable
         store.Add(TrustedRoot);
     }
 
-    public X509Certificate2 TrustedRoot { get; } = CreateRoot("CN=Test Root");
+    public X509Certificate2 TrustedRoot { get; } = CreateRoot("CN=Test Root " + Guid.NewGuid());
 
     public string Folder { get; } = Directory.CreateTempSubdirectory().FullName;
 
