@@ -30,8 +30,7 @@ public class FileSignatureTests
     [Fact]
     public void FileWithoutCertificateOrMissingFileIsNotValid()
     {
-        var unsigned = Path.Combine(vendor.Folder, "unsigned");
-        File.WriteAllText(unsigned, "#!/bin/sh\nexit 0\n");
+        var unsigned = vendor.WriteInstaller("unsigned", "exit 0", null);
 
         Assert.False(FileSignature.IsValidSignature(unsigned));
         Assert.False(FileSignature.IsValidSignature(Path.Combine(vendor.Folder, "missing")));

@@ -26,10 +26,8 @@ public class InstallHandlerTests
     [Fact]
     public void InstallerWithoutCertificateIsNotRun()
     {
-        var installer = Path.Combine(vendor.Folder, "setup.sh");
         var marker = Path.Combine(vendor.Folder, "ran");
-        File.WriteAllText(installer, $"#!/bin/sh\ntouch '{marker}'\n");
-        File.SetUnixFileMode(installer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var installer = vendor.WriteInstaller("setup.sh", $"touch '{marker}'", null);
 
         var answer = handler.HandleRequest($"INSTALL: {installer};;false;false", true);
 
@@ -41,7 +39,7 @@ public class InstallHandlerTests
     [Fact]
     public void MultiClientInstallRunsMsiexecOnTheQuotedPackage()
     {
-        var package = vendor.WriteInstaller("client package.msi", "exit 5", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+        var package = vendor.WriteInstaller("client package.msi", "exit 5", vendor.VendorLeaf);
 
         Assert.Equal("EXITCODE: 0", handler.HandleRequest($"INSTALL: {package};;true;false", true));
     }
@@ -49,7 +47,7 @@ public class InstallHandlerTests
     [Fact]
     public void MultiClientPathWithQuoteIsRefused()
     {
-        var package = vendor.WriteInstaller("client\"package.msi", "exit 0", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+        var package = vendor.WriteInstaller("client\"package.msi", "exit 0", vendor.VendorLeaf);
 
         Assert.Equal("ERROR: Invalid file path " + package, handler.HandleRequest($"INSTALL: {package};;true;false", true));
     }
@@ -57,7 +55,7 @@ public class InstallHandlerTests
     [Fact]
     public void InstallerThatCannotStartIsAnsweredWithError()
     {
-        var installer = vendor.WriteInstaller("not-executable", "exit 0", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+        var installer = vendor.WriteInstaller("not-executable", "exit 0", vendor.VendorLeaf);
         File.SetUnixFileMode(installer, UnixFileMode.UserRead | UnixFileMode.UserWrite);
 
         var answer = handler.HandleRequest($"INSTALL: {installer};;false;false", true);

@@ -25,7 +25,7 @@ public class RequestServerTests
     public async Task ConsoleRunAnswersWithInstallerExitCodeUntilCancelled()
     {
         var argumentsFile = Path.Combine(vendor.Folder, "arguments");
-        var installer = vendor.WriteInstaller("console setup", $"echo \"$@\" > '{argumentsFile}'\nexit 7", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+        var installer = vendor.WriteInstaller("console setup", $"echo \"$@\" > '{argumentsFile}'\nexit 7", vendor.VendorLeaf);
         using var cts = new CancellationTokenSource();
         var server = LongRunningTask.Run(() => RequestServer.RunRequestServerAsync(cts.Token));
 
@@ -46,7 +46,7 @@ public class RequestServerTests
     [Fact]
     public async Task ServiceRunAnswersUntilStopped()
     {
-        var installer = vendor.WriteInstaller("service-setup", "exit 0", VendorFixture.CreateLeaf(vendor.TrustedRoot));
+        var installer = vendor.WriteInstaller("service-setup", "exit 0", vendor.VendorLeaf);
         using var service = new Service();
         var run = Task.Run(() => ServiceBase.Run(new ServiceBase[] { service }));
 

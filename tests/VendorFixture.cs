@@ -25,9 +25,12 @@ public sealed class VendorFixture : IDisposable
         using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
         store.Open(OpenFlags.ReadWrite);
         store.Add(TrustedRoot);
+        VendorLeaf = CreateLeaf(TrustedRoot);
     }
 
     public X509Certificate2 TrustedRoot { get; } = CreateRoot("CN=Test Root " + Guid.NewGuid());
+
+    public X509Certificate2 VendorLeaf { get; }
 
     public string Folder { get; } = Directory.CreateTempSubdirectory().FullName;
 
@@ -44,11 +47,11 @@ public sealed class VendorFixture : IDisposable
         return request.Create(root, DateTimeOffset.Now.AddHours(-1), DateTimeOffset.Now.AddMonths(1), Guid.NewGuid().ToByteArray());
     }
 
-    // A shell script that ends before the certificate's PEM, which follows it in the file.
-    public string WriteInstaller(string name, string script, X509Certificate2 certificate)
+    // A shell script that ends before the certificate's PEM, if any, which follows it in the file.
+    public string WriteInstaller(string name, string script, X509Certificate2? certificate)
     {
         var path = Path.Combine(Folder, name);
-        File.WriteAllText(path, $"#!/bin/sh\n{script}\nexit\n{certificate.ExportCertificatePem()}\n");
+        File.WriteAllText(path, $"#!/bin/sh\n{script}\nexit\n{certificate?.ExportCertificatePem()}\n");
         File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         return path;
     }
