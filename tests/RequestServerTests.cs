@@ -31,6 +31,15 @@ public class RequestServerTests
 
         try
         {
+            // A client that leaves before its answer must not end the server.
+            using (var leaving = new NamedPipeClientStream(".", "4ad46fc4-df19-4e80-af7e-0ceb6f346dfd", PipeDirection.InOut))
+            {
+                await leaving.ConnectAsync(10000);
+            }
+
+            // On Unix a client that comes before the server has made its next pipe is reset.
+            await Task.Delay(500);
+
             Assert.Equal("EXITCODE: 7", await SendAsync($"INSTALL: {installer};;false;false"));
             var arguments = File.ReadAllText(argumentsFile).Trim();
             Assert.StartsWith("/VERYSILENT /NORESTART /SUPPRESSMSGBOXES /EULA=ACCEPT /TYPE=Client /COMPONENTS=", arguments);

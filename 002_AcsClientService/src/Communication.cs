@@ -36,6 +36,11 @@ static class Communication
 
 				return response;
 			}
+			catch (IOException ex)
+			{
+				EventLogWriter.Error($"Failed to read requests, {ex.Message}");
+				return string.Empty;
+			}
 			finally
 			{
 				pipeServer.Dispose();

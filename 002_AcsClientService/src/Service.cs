@@ -66,7 +66,7 @@ sealed class Service : ServiceBase
 	// ReSharper disable once UnusedParameter.Local
 	private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
 	{
-		EventLogWriter.Error($"Service reported an Unhandled Exception: {e}");
+		EventLogWriter.Error($"Service reported an Unhandled Exception: {e.ExceptionObject}");
 		TerminateWithError();
 	}
 

@@ -19,7 +19,7 @@ public static class NativeMethods
             using (var actionGuidPtr = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid)))))
             using (var dataPointer = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WintrustData)))))
             {
-                var wintrustData = new WintrustData(fileInfo);
+                using var wintrustData = new WintrustData(fileInfo);
                 var actionPtr = actionGuidPtr;
                 var wintrustDataPtr = dataPointer;
 
@@ -86,8 +86,7 @@ public static class NativeMethods
         {
             if (this.dwUnionChoice == UnionChoice.File)
             {
-                WintrustFileInfo info = new WintrustFileInfo();
-                Marshal.PtrToStructure(this.pInfoStruct, info);
+                WintrustFileInfo info = Marshal.PtrToStructure<WintrustFileInfo>(this.pInfoStruct);
                 info.Dispose();
                 Marshal.DestroyStructure(this.pInfoStruct, typeof(WintrustFileInfo));
             }
