@@ -14,6 +14,8 @@ namespace AcsClientService.Tests;
 [Collection("Vendor")]
 public class RequestServerTests
 {
+    private const string PipeName = "4ad46fc4-df19-4e80-af7e-0ceb6f346dfd";
+
     private readonly VendorFixture vendor;
 
     public RequestServerTests(VendorFixture vendor)
@@ -32,7 +34,7 @@ public class RequestServerTests
         try
         {
             // A client that leaves before its answer must not end the server.
-            using (var leaving = new NamedPipeClientStream(".", "4ad46fc4-df19-4e80-af7e-0ceb6f346dfd", PipeDirection.InOut))
+            using (var leaving = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut))
             {
                 await leaving.ConnectAsync(10000);
             }
@@ -72,7 +74,7 @@ public class RequestServerTests
 
     private static async Task<string?> SendAsync(string request)
     {
-        using var client = new NamedPipeClientStream(".", "4ad46fc4-df19-4e80-af7e-0ceb6f346dfd", PipeDirection.InOut);
+        using var client = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut);
         await client.ConnectAsync(10000);
         using var writer = new StreamWriter(client, leaveOpen: true);
         using var reader = new StreamReader(client, leaveOpen: true);
