@@ -25,8 +25,8 @@ public sealed class InstallHandler
             var data = MessageCodes.ParseData(messageData, "INSTALL: ").Split(';');
             var filePath = data.Length > 0 ? data[0] : string.Empty;
             string args;
-            var isMultiClientInstallation = data.Length > 2 && bool.TryParse(data[2], out var val1) && val1;
-            var useUac = data.Length > 3 && bool.TryParse(data[3], out var val2) && val2;
+            var isMultiClientInstallation = data.Length > 2 && bool.TryParse(data[2], out var multiClient) && multiClient;
+            var useUac = data.Length > 3 && bool.TryParse(data[3], out var uac) && uac;
             if (doSignatureCheck && !installerOperations.ValidateSignature(filePath))
             {
                 return "ERROR:  SIGNATURE: Signature failed to be verified " + filePath;
