@@ -49,7 +49,7 @@ public static class FileSignature
                 }
             }
 
-            var isError = true;
+            var chainElementsValid = true;
             foreach (var element in chain.ChainElements)
             {
                 EventLogWriter.Debug($"Element issuer name: {element.Certificate.Issuer}.\r\n" +
@@ -63,12 +63,12 @@ public static class FileSignature
                     if (!IsOnlyExpired(chainStatuses, certificate) || !wasSignedWithinValidityTime.Value)
                     {
                         EventLogWriter.Warn("File signature is invalid: chain element error " + element.Information + ".");
-                        isError = false;
+                        chainElementsValid = false;
                     }
                 }
             }
 
-            if (!isError)
+            if (!chainElementsValid)
             {
                 EventLogWriter.Warn("File signature is invalid: chain element status is not OK.");
                 return false;
