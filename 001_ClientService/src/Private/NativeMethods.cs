@@ -20,13 +20,11 @@ public static class NativeMethods
             using (var dataPointer = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WintrustData)))))
             {
                 using var wintrustData = new WintrustData(fileInfo);
-                var actionPtr = actionGuidPtr;
-                var wintrustDataPtr = dataPointer;
 
-                Marshal.StructureToPtr(action, actionPtr, true);
-                Marshal.StructureToPtr(wintrustData, wintrustDataPtr, true);
+                Marshal.StructureToPtr(action, actionGuidPtr, true);
+                Marshal.StructureToPtr(wintrustData, dataPointer, true);
 
-                result = WinVerifyTrust(IntPtr.Zero, actionPtr, wintrustDataPtr);
+                result = WinVerifyTrust(IntPtr.Zero, actionGuidPtr, dataPointer);
             }
         }
         finally
