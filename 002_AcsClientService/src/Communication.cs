@@ -77,7 +77,7 @@ static class Communication
 			)
 		);
 
-		var pipeServer = NamedPipeServerStreamAcl.Create(
+		return NamedPipeServerStreamAcl.Create(
 			"4ad46fc4-df19-4e80-af7e-0ceb6f346dfd",
 			PipeDirection.InOut,
 			1,
@@ -87,6 +87,5 @@ static class Communication
 			1024,
 			pipeSecurity
 		);
-		return pipeServer;
 	}
 }
